@@ -194,7 +194,7 @@ namespace MoneroCustomWallet
         {
             get
             {
-                string sign = Direction == "out" ? "-" : "+";
+                string sign = Direction == "out" || Direction == "pending" ? "-" : "+";
                 return $"{sign}{Amount:F6} XMR";
             }
         }
