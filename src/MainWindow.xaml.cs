@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -263,6 +264,61 @@ namespace MoneroCustomWallet
             _savedWallets.Add(wallet);
             var saved = _savedWallets.Select(w => new { w.Name, w.Path, w.WalletPassword });
             File.WriteAllText(WalletsFile, SecureBackup.Encrypt(JsonConvert.SerializeObject(saved)));
+        }
+
+        private async void BtnSend_Click(object sender, RoutedEventArgs e)
+        {
+            var wallet = _shownWallet;
+            if (wallet == null || !_walletServers.TryGetValue(wallet, out var server))
+                return;
+
+            string? address = Ask("Destination address:");
+            if (address == null)
+                return;
+            try
+            {
+                MoneroBase58.Decode(address);
+            }
+            catch (FormatException ex)
+            {
+                CustomMessageBox.Show(this, ex.Message, "Invalid address", MsgBoxButtons.OK, MsgBoxIcon.Warning);
+                return;
+            }
+
+            string? amountText = Ask("Amount in XMR:");
+            if (amountText == null)
+                return;
+            if (!decimal.TryParse(amountText, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amount) || amount <= 0)
+            {
+                CustomMessageBox.Show(this, "The amount must be a positive number, such as 1.5.", "Invalid amount",
+                    MsgBoxButtons.OK, MsgBoxIcon.Warning);
+                return;
+            }
+
+            var (result, password) = CustomMessageBox.ShowWithPassword(this,
+                $"Send {amount.ToString(CultureInfo.InvariantCulture)} XMR to {address}?", "Confirm send");
+            if (result != MsgBoxResult.OK)
+                return;
+            if (password != _masterPassword)
+            {
+                CustomMessageBox.Show(this, "Invalid Master Password!", "Error", MsgBoxButtons.OK, MsgBoxIcon.Error);
+                return;
+            }
+
+            try
+            {
+                var destination = new JObject { ["amount"] = (long)(amount * 1_000_000_000_000m), ["address"] = address };
+                var response = await server.Rpc.SendRpcRequestAsync("transfer",
+                    new JObject { ["destinations"] = new JArray(destination), ["account_index"] = 0 }, 120);
+                CustomMessageBox.Show(this, $"Sent. Transaction: {response["result"]?["tx_hash"]}", "Sent",
+                    MsgBoxButtons.OK, MsgBoxIcon.Info);
+            }
+            catch (Exception ex)
+            {
+                CustomMessageBox.Show(this, ex.Message, "Error", MsgBoxButtons.OK, MsgBoxIcon.Error);
+                return;
+            }
+            await RefreshWalletAsync(wallet);
         }
 
         private void BtnCopyAddress_Click(object sender, RoutedEventArgs e)
