@@ -49,8 +49,9 @@ namespace MoneroCustomWallet.Tests
         [Fact]
         public async Task SendShowsAsPendingOutgoingAmount()
         {
-            Assert.Equal(18, MoneroBase58.Decode(_host.Address)[0]);
-            Assert.Equal(69, MoneroBase58.Decode(_host.Address).Length);
+            byte[] decoded = MoneroBase58.Decode(_host.Address);
+            Assert.Equal(69, decoded.Length);
+            Assert.Equal(18, decoded[0]);
 
             var destination = new JObject { ["amount"] = 1_000_000_000_000L, ["address"] = _host.Address };
             var sent = await _host.Wallet.SendRpcRequestAsync("transfer",
