@@ -73,8 +73,8 @@ namespace MoneroCustomWallet
             int destOffset,
             int outputSize)
         {
-            ulong value = 0;
-            ulong multiplier = 1;
+            UInt128 value = 0;
+            UInt128 multiplier = 1;
 
             for (int i = srcOffset + srcLen - 1;
                 i >= srcOffset;
@@ -90,6 +90,12 @@ namespace MoneroCustomWallet
 
                 value += (ulong)digit * multiplier;
                 multiplier *= 58;
+            }
+
+            if (value >> (8 * outputSize) != 0)
+            {
+                throw new FormatException(
+                    $"Invalid Monero Base58 block: value exceeds {outputSize} bytes");
             }
 
             for (int i = outputSize - 1;
