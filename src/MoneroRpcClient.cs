@@ -103,6 +103,8 @@ namespace MoneroCustomWallet
             }
             catch
             {
+                // A failed fetch is not an empty history: the caller keeps what it shows.
+                throw;
             }
 
             list.Sort((a, b) => b.Timestamp.CompareTo(a.Timestamp));

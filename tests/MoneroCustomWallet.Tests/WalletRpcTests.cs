@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using MoneroCustomWallet;
 using Newtonsoft.Json.Linq;
@@ -71,7 +72,7 @@ namespace MoneroCustomWallet.Tests
         }
 
         [Fact]
-        public async Task ClosedPortIsNotReadyAndReadsAsNothing()
+        public async Task ClosedPortIsNotReadyHasNoHeightAndFailsTransfers()
         {
             Assert.True(await _host.Wallet.WaitForRpcReadyAsync(2));
 
@@ -82,7 +83,7 @@ namespace MoneroCustomWallet.Tests
             Assert.True(clock.Elapsed < TimeSpan.FromSeconds(5));
 
             Assert.Equal(0, await closed.GetDaemonHeightAsync($"127.0.0.1:{port}"));
-            Assert.Empty(await closed.GetTransfersAsync());
+            await Assert.ThrowsAsync<HttpRequestException>(() => closed.GetTransfersAsync());
         }
     }
 }
