@@ -65,8 +65,8 @@ namespace MoneroCustomWallet
             long atomicUnlocked = resp["result"]?["unlocked_balance"]?.Value<long>() ?? 0;
 
             return (
-                (decimal)atomicBalance / 1000000000000m,
-                (decimal)atomicUnlocked / 1000000000000m
+                atomicBalance / 1000000000000m,
+                atomicUnlocked / 1000000000000m
             );
         }
 
@@ -80,32 +80,24 @@ namespace MoneroCustomWallet
         public async Task<List<TransferEntry>> GetTransfersAsync()
         {
             var list = new List<TransferEntry>();
-            try
+            var parameters = new JObject
             {
-                var p = new JObject
-                {
-                    ["in"]            = true,
-                    ["out"]           = true,
-                    ["pending"]       = true,
-                    ["pool"]          = true,
-                    ["failed"]        = false,
-                    ["account_index"] = 0
-                };
+                ["in"]            = true,
+                ["out"]           = true,
+                ["pending"]       = true,
+                ["pool"]          = true,
+                ["failed"]        = false,
+                ["account_index"] = 0
+            };
 
-                var resp   = await SendRpcRequestAsync("get_transfers", p).ConfigureAwait(false);
-                var result = resp["result"];
-                if (result == null) return list;
+            var resp   = await SendRpcRequestAsync("get_transfers", parameters).ConfigureAwait(false);
+            var result = resp["result"];
+            if (result == null) return list;
 
-                ParseTransferArray(result["in"],      "in",      list);
-                ParseTransferArray(result["out"],     "out",     list);
-                ParseTransferArray(result["pending"], "pending", list);
-                ParseTransferArray(result["pool"],    "pool",    list);
-            }
-            catch
-            {
-                // A failed fetch is not an empty history: the caller keeps what it shows.
-                throw;
-            }
+            ParseTransferArray(result["in"],      "in",      list);
+            ParseTransferArray(result["out"],     "out",     list);
+            ParseTransferArray(result["pending"], "pending", list);
+            ParseTransferArray(result["pool"],    "pool",    list);
 
             list.Sort((a, b) => b.Timestamp.CompareTo(a.Timestamp));
             return list;
@@ -161,8 +153,8 @@ namespace MoneroCustomWallet
                 {
                     TxId          = item["txid"]?.ToString() ?? "",
                     Direction     = dir,
-                    Amount        = (decimal)(item["amount"]?.Value<long>() ?? 0) / 1000000000000m,
-                    Fee           = (decimal)(item["fee"]?.Value<long>() ?? 0) / 1000000000000m,
+                    Amount        = (item["amount"]?.Value<long>() ?? 0) / 1000000000000m,
+                    Fee           = (item["fee"]?.Value<long>() ?? 0) / 1000000000000m,
                     Height        = item["height"]?.Value<long>() ?? 0,
                     Confirmations = item["confirmations"]?.Value<long>() ?? 0,
                     Timestamp     = DateTimeOffset.FromUnixTimeSeconds(item["timestamp"]?.Value<long>() ?? 0).LocalDateTime,
