@@ -68,7 +68,7 @@ namespace MoneroCustomWallet
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler? PropertyChanged;
         private void OnProp(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 }
