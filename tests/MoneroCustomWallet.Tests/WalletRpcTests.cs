@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using MoneroCustomWallet;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
